@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+namespace ElraTra_Restart
+{
+    class Program
+    {
+        public delegate bool WndEnumProc(IntPtr hWnd, IntPtr lParam);
+        [DllImport("user32.dll")] static extern bool EnumWindows(WndEnumProc lpEnumFunc, IntPtr lParam);
+
+        static void Main(string[] args)
+        {
+            Console.Write("Waiting for ElraTra to close .");
+            while (true)
+            {
+                if(!IsElraTra())
+                {
+                    System.Threading.Thread.Sleep(1000);
+                    break;
+                }
+                System.Threading.Thread.Sleep(1000);
+                Console.Write(".");
+            }
+            Console.WriteLine();
+            Console.WriteLine("Launching ElraTra");
+            // Arguments are rejoined with single spaces and no quoting, so an argument that
+            // contains spaces reaches the new process as several arguments.
+            var arguments = string.Join(" ", args);
+            // The executable path is resolved against the current working directory, not this
+            // helper's own folder.
+            var proc = new Process
+            {
+                StartInfo = new ProcessStartInfo(".\\ElraTra.exe", arguments)
+                {
+                    WindowStyle = ProcessWindowStyle.Normal
+                }
+            };
+            proc.Start();
+        }
+
+        static bool IsElraTra()
+        {
+            WndEnumProc callback = null;
+            bool found = false;
+            foreach (var talnerenProcess in Process.GetProcessesByName("ElraTra"))
+            {
+                if (callback == null)
+                {
+                    // The callback marks found for every top-level window and ignores which
+                    // process owns it, so the result is true whenever any process named ElraTra
+                    // exists.
+                    callback = (hWnd, lParam) =>
+                    {
+                        found = true;
+                        return true;
+                    };
+                }
+                EnumWindows(callback, IntPtr.Zero);
+            }
+            return found;
+        }
+    }
+}

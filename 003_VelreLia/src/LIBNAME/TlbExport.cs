@@ -1,0 +1,98 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace LIBNAME
+{
+    /// <summary>
+    /// Only the members used here are declared. The DispIds and member order must match the SDK
+    /// interface because calls go through its vtable.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("43FB9200-D743-4E4F-8CDC-4D51F7502230")]
+    public interface IPXC_Document
+    {
+        IPXC_Pages Pages
+        {
+            [DispId(1610743810)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        [DispId(1610743855)]
+        void Close([In] uint nFlags = 0);
+    }
+
+    /// <summary>
+    /// An IUnknown-based interface: the member order alone fixes each slot in the vtable, so
+    /// members must not be reordered.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("05403A24-06D0-4F8C-8435-30A86036B7F0")]
+    public interface IPXC_Pages
+    {
+        uint Count { get;}
+        /// <summary>
+        /// Zero-based page index.
+        /// </summary>
+        IPXC_Page this[[In] uint nIndex] {
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+    }
+
+    [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.PXC_BoxType")]
+    public enum PXC_BoxType
+    {
+        PBox_PrintBox = -2,
+        PBox_ViewBox = -1,
+        PBox_MediaBox = 0,
+        PBox_CropBox = 1,
+        PBox_BleedBox = 2,
+        PBox_TrimBox = 3,
+        PBox_ArtBox = 4,
+        PBox_BBox = 5,
+        PBox_PageBox = 6,
+    }
+
+    [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.PXC_DrawFormat")]
+    public enum PXC_DrawFormat
+    {
+        kDrawFormat_Gray = 0,
+        kDrawFormat_BGR = 1,
+        kDrawFormat_CMYK = 2,
+        kDrawFormat_GrayAlpha = 4,
+        kDrawFormat_BGRA = 5,
+    }
+
+    /// <summary>
+    /// Layout must match the native struct: four doubles in the order left, bottom, right, top, in
+    /// points with y increasing upward.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.PXC_Rect")]
+    public struct PXC_Rect
+    {
+        public double left;
+        public double bottom;
+        public double right;
+        public double top;
+    }
+
+    /// <summary>
+    /// Pixel rectangle in native int order left, top, right, bottom, with y increasing downward.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.tagRECT")]
+    public struct tagRECT
+    {
+        public int left;
+        public int top;
+        public int right;
+        public int bottom;
+    }
+}
