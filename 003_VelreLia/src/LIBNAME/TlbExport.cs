@@ -5,6 +5,24 @@ using System.Runtime.InteropServices.ComTypes;
 namespace LIBNAME
 {
     /// <summary>
+    /// An IUnknown-based interface; Init takes the licence key.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("15794C42-8520-4F52-9773-1DE4B178FDEE")]
+    public interface IPXC_Inst
+    {
+        void Init([In, MarshalAs(UnmanagedType.LPWStr)] string sKey);
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IPXC_Document OpenDocumentFromFile([In, MarshalAs(UnmanagedType.LPWStr)] string sFileName,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object pAuthCallback,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object pProgress,
+            [In] uint nFlags, [In] uint nOpenFlags);
+    }
+
+    /// <summary>
     /// Only the members used here are declared. The DispIds and member order must match the SDK
     /// interface because calls go through its vtable.
     /// </summary>
@@ -45,6 +63,29 @@ namespace LIBNAME
 
     }
 
+    /// <summary>
+    /// An IUnknown-based interface: members must not be reordered.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("A6A32969-BC16-418C-BCDA-398057ACA16B")]
+    public interface IPXC_Page
+    {
+        PXC_Rect get_Box([In] PXC_BoxType nBoxType);
+
+        /// <summary>
+        /// Maps the page's own coordinates to its displayed (rotated) coordinates, in points.
+        /// </summary>
+        PXC_Matrix Matrix { get; }
+
+        void DrawToMemory([In] IntPtr pData, [In] int nStride, [In] PXC_DrawFormat nFormat,
+            [In] ref tagRECT rcArea, [In] ref PXC_Matrix matrix,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object pParams,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object pCancel,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object pProgress);
+    }
+
     [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.PXC_BoxType")]
     public enum PXC_BoxType
     {
@@ -81,6 +122,21 @@ namespace LIBNAME
         public double bottom;
         public double right;
         public double top;
+    }
+
+    /// <summary>
+    /// Affine matrix, six doubles: x' = x * a + y * c + e, y' = x * b + y * d + f.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "LIBNAME.PXC_Matrix")]
+    public struct PXC_Matrix
+    {
+        public double a;
+        public double b;
+        public double c;
+        public double d;
+        public double e;
+        public double f;
     }
 
     /// <summary>
