@@ -24,9 +24,9 @@ namespace ElraTra_Restart
             }
             Console.WriteLine();
             Console.WriteLine("Launching ElraTra");
-            // Arguments are rejoined with single spaces and no quoting, so an argument that
-            // contains spaces reaches the new process as several arguments.
-            var arguments = string.Join(" ", args);
+            // Arguments are rejoined with single spaces; one that contains spaces is quoted so it
+            // reaches the new process as one argument.
+            var arguments = string.Join(" ", Array.ConvertAll(args, a => a.Contains(" ") ? "\"" + a + "\"" : a));
             // The executable path is resolved against the current working directory, not this
             // helper's own folder.
             var proc = new Process
