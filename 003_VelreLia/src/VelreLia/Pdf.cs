@@ -13,7 +13,7 @@ namespace VelreLia
     {
         #region imports
         [DllImport("PDFXCoreAPI.x86.dll", EntryPoint = "PXC_GetInstance")]
-        public static extern IntPtr PXC_GetInstance86(out LIBNAME.IPXC_Inst pInst);
+        public static extern IntPtr PXC_GetInstance86([MarshalAs(UnmanagedType.Interface)] out LIBNAME.IPXC_Inst pInst);
  
         #endregion
         #region constants
