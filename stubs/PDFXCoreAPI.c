@@ -85,7 +85,8 @@ static int OpenDocumentFromFile(Object *inst, const gunichar2 *fileName, void *a
 
 static void *InstVtable[] = { QueryInterface, AddRef, Release, Init, OpenDocumentFromFile };
 
-/* IPXC_Document, a dual interface: IDispatch's four slots come before its own members */
+/* IPXC_Document, a dual interface: IDispatch's four slots come before its own members, of which
+   Pages is the third and Close the forty-eighth; the SDK's other members are not implemented here */
 static void *PagesVtable[];
 
 static int GetPages(Object *document, Object **pages)
@@ -102,8 +103,8 @@ static int Close(Object *document, unsigned flags)
     return S_OK;
 }
 
-static void *DocumentVtable[] = { QueryInterface, AddRef, Release,
-    NotImplemented, NotImplemented, NotImplemented, NotImplemented, GetPages, Close };
+static void *DocumentVtable[] = { [0 ... 53] = NotImplemented,
+    [0] = QueryInterface, [1] = AddRef, [2] = Release, [7 + 2] = GetPages, [7 + 47] = Close };
 
 /* IPXC_Pages */
 static void *PageVtable[];

@@ -23,20 +23,32 @@ namespace LIBNAME
     }
 
     /// <summary>
-    /// Only the members used here are declared. The DispIds and member order must match the SDK
-    /// interface because calls go through its vtable.
+    /// Only the members used here are declared, with placeholders for the slots of the others. The
+    /// DispIds and member order must match the SDK interface because calls go through its vtable:
+    /// a DispId 0x60020000 + n sits at slot n, 2 for Pages and 47 for Close.
     /// </summary>
     [ComImport]
     [TypeIdentifier]
     [Guid("43FB9200-D743-4E4F-8CDC-4D51F7502230")]
     public interface IPXC_Document
     {
+        void Slot0(); void Slot1();
+
         IPXC_Pages Pages
         {
             [DispId(1610743810)]
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
+
+        void Slot3(); void Slot4(); void Slot5(); void Slot6(); void Slot7(); void Slot8();
+        void Slot9(); void Slot10(); void Slot11(); void Slot12(); void Slot13(); void Slot14();
+        void Slot15(); void Slot16(); void Slot17(); void Slot18(); void Slot19(); void Slot20();
+        void Slot21(); void Slot22(); void Slot23(); void Slot24(); void Slot25(); void Slot26();
+        void Slot27(); void Slot28(); void Slot29(); void Slot30(); void Slot31(); void Slot32();
+        void Slot33(); void Slot34(); void Slot35(); void Slot36(); void Slot37(); void Slot38();
+        void Slot39(); void Slot40(); void Slot41(); void Slot42(); void Slot43(); void Slot44();
+        void Slot45(); void Slot46();
 
         [DispId(1610743855)]
         void Close([In] uint nFlags = 0);
