@@ -41,6 +41,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ReadsARelativeParameterFileWhenItsOwnPathIsQuoted()
+        {
+            // A program path that holds a space comes quoted on the command line.
+            var folder = Directory.CreateDirectory(Path.Combine(Built.NewFolder(), "Velre Lia")).FullName;
+            File.Copy(Path.Combine(Built.Folder, "VelreLia.exe"), Path.Combine(folder, "VelreLia.exe"));
+            File.Copy(Path.Combine(Built.Folder, "libPDFXCoreAPI.x86.so"), Path.Combine(folder, "libPDFXCoreAPI.x86.so"));
+            File.WriteAllLines(Path.Combine(folder, "parameters.txt"),
+                new[] { "num=1", "dpi=100", "pdf=" + Path.Combine(Built.Folder, "two-pages.pdf"), "out=jpg" });
+
+            var velreLia = Built.Start(Path.Combine(folder, "VelreLia.exe"), "parameters.txt", folder);
+            velreLia.StandardOutput.ReadToEnd();
+            velreLia.WaitForExit();
+
+            Assert.Equal(0, velreLia.ExitCode);
+            Assert.Equal("2", File.ReadAllText(Path.Combine(folder, "jpg", "count.txt")));
+        }
+
+        [Fact]
         public void FailsWithExitCodeOneOnANonNumericDpi()
         {
             var output = Path.Combine(Built.NewFolder(), "jpg");

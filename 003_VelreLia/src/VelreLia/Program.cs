@@ -23,7 +23,7 @@ namespace VelreLia
                 // taken as the parameter file path.
                 var s = Environment.CommandLine;
                 if('"' == s[0])
-                    s = s.Substring(2 + s.Substring(1).IndexOf('"'));
+                    s = s.Substring(3 + s.Substring(1).IndexOf('"'));
                 else
                 {
                     var i = s.IndexOf(' ');
