@@ -76,8 +76,8 @@ namespace IxdaVex
                         cpu2 = ProcessorTime(processName);
                     }
 
-                    // Using delay-idle time, comparing idle level
-                    if (idleLevel >= (cpu2 - cpu1).TotalMilliseconds / Environment.ProcessorCount * 100 / delayIdle)
+                    // Using delay-idle time (500 msec when shorter), comparing idle level
+                    if (idleLevel >= (cpu2 - cpu1).TotalMilliseconds / Environment.ProcessorCount * 100 / Math.Max(500, delayIdle))
                     {
                         return true;
                     }
@@ -95,7 +95,11 @@ namespace IxdaVex
         private static TimeSpan ProcessorTime(string name)
         {
             return Process.GetProcessesByName(name).Aggregate(
-                new TimeSpan(), (current, process) => current + process.TotalProcessorTime);
+                new TimeSpan(), (current, process) =>
+                {
+                    using (process)
+                        return current + process.TotalProcessorTime;
+                });
         }
     }
 }
