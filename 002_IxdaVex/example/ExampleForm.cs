@@ -27,10 +27,10 @@ namespace IxdaVex.Example
                 this.m_TimerImportFailed.Stop();
                 this.Text += " | import-failed timer ticked";
             };
-            this.Load += this.OnLoad;
+            this.Shown += this.OnShown;
         }
 
-        private void OnLoad(object sender, EventArgs e)
+        private void OnShown(object sender, EventArgs e)
         {
             // Created on the UI thread, so the Log captures its synchronization context.
             var log = new Log(this.m_List, this.m_TimerImportFailed);
