@@ -43,7 +43,7 @@ namespace ElraTra_Restart
         {
             WndEnumProc callback = null;
             bool found = false;
-            foreach (var talnerenProcess in Process.GetProcessesByName("ElraTra"))
+            foreach (var process in Process.GetProcessesByName("ElraTra"))
             {
                 if (callback == null)
                 {
