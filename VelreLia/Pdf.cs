@@ -228,22 +228,22 @@ namespace VelreLia
 
         /// <summary>
         /// Composes two affine matrices into the transform that applies matrix1 first and then
-        /// matrix2; a, b and c hold new values until the old a, c and e have been used.
+        /// matrix2; a, c and e hold the new values until the old ones have been used.
         /// </summary>
         private static LIBNAME.PXC_Matrix Multiply(LIBNAME.PXC_Matrix matrix1, 
             LIBNAME.PXC_Matrix matrix2)
         {
             var a = matrix1.a * matrix2.a + matrix1.b * matrix2.c;
-            var b = matrix1.c * matrix2.a + matrix1.d * matrix2.c;
-            var c = matrix1.e * matrix2.a + matrix1.f * matrix2.c + matrix2.e;
+            var c = matrix1.c * matrix2.a + matrix1.d * matrix2.c;
+            var e = matrix1.e * matrix2.a + matrix1.f * matrix2.c + matrix2.e;
 
             matrix1.b = matrix1.a * matrix2.b + matrix1.b * matrix2.d;
             matrix1.d = matrix1.c * matrix2.b + matrix1.d * matrix2.d;
             matrix1.f = matrix1.e * matrix2.b + matrix1.f * matrix2.d + matrix2.f;
 
             matrix1.a = a;
-            matrix1.c = b;
-            matrix1.e = c;
+            matrix1.c = c;
+            matrix1.e = e;
 
             return matrix1;
         }
