@@ -43,8 +43,9 @@ namespace Tests
             Task running = null;
             UiForm.Invoke((Action)(() =>
             {
+                // Not shown: the Log works on the items alone, and drawing them only adds Mono's
+                // font work to the test host.
                 var list = new ListBox();
-                UiForm.Controls.Add(list);
                 var timer = withTimer ? new Timer { Interval = 60000 } : null;
                 running = test(new Log(list, timer), list, timer);
             }));
